@@ -59,10 +59,7 @@ namespace PrisaZo {
                                 } else if (ret == DialogResult.Retry) {
                                     continue;
                                 } else if (ret == DialogResult.Ignore) {
-                                    // Ignore leaves the inner loop, but the outer loop tests the
-                                    // same file again and converts it once more if it still
-                                    // exists.
-                                    break;
+                                    return;
                                 }
                             }
                         } catch (Exception ex) {
