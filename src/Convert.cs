@@ -21,7 +21,7 @@ namespace PrisaZo {
                 while (File.Exists(oItem.TDPath)) {
                     FileInfo originalFilePath = new FileInfo(oItem.TDPath);
                     // The inner loop exists so a Retry answer can repeat the conversion; every
-                    // path that does not retry ends with return or break.
+                    // path that does not retry ends with return.
                     while (true) {
                         try {
                             DocManagerResult result = KHDocManager.DocManager.ConvertDocument(originalFilePath.FullName, string.Empty);
@@ -35,7 +35,12 @@ namespace PrisaZo {
                                     File.AppendAllText(csvFilePath, "File already in correct format");
                                 } else {
                                     oItem.TDNewPath = result.Output;
-                                    DBConn.updatePaths(oItem);
+                                    if (!DBConn.updatePaths(oItem)) {
+                                        // The database still names the original, so it is kept.
+                                        File.AppendAllText(csvFilePath, "Database update failed\n");
+                                        notConvertedFiles++;
+                                        return;
+                                    }
                                     File.AppendAllText(csvFilePath, "File converted successfully");
                                 }
                                 convertedFiles++;
@@ -45,6 +50,7 @@ namespace PrisaZo {
                             }
                             File.AppendAllText(csvFilePath, "\n");
                             //delete doc;
+                            deleteOriginal:
                             try {
                                 // The old file is removed only when conversion succeeded and the
                                 // extension changed, e.g. DOC to DOCX; an unchanged type would be
@@ -57,7 +63,7 @@ namespace PrisaZo {
                                 if (ret == DialogResult.Abort) {
                                     return;
                                 } else if (ret == DialogResult.Retry) {
-                                    continue;
+                                    goto deleteOriginal;
                                 } else if (ret == DialogResult.Ignore) {
                                     return;
                                 }
@@ -68,6 +74,8 @@ namespace PrisaZo {
                                 return;
                             } else if (ret == DialogResult.Retry) {
                                 continue;
+                            } else if (ret == DialogResult.Ignore) {
+                                notConvertedFiles++;
                             }
                         }
                         // Reached after a completed attempt, including a failed conversion, so

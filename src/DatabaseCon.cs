@@ -89,10 +89,12 @@ namespace PrisaZo {
 
             DataSet dsFiles = null;
             try {
-                // Failures are swallowed; the caller then receives an empty list and has nothing
-                // to convert.
+                // A failure is shown; the caller then receives an empty list and has nothing to
+                // convert.
                 dsFiles = KHD().FillDataSet("[dbo].[ky_NETSPGetTemplateDocuments]", true);
-            } catch {/* too bad */}
+            } catch (Exception ex) {
+                MessageBox.Show("Unable to retrieve the Template Documents\n" + ex, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
 
             List<TemplateDoc> listTDFilepath = new List<TemplateDoc>();
 
@@ -109,8 +111,8 @@ namespace PrisaZo {
             return listTDFilepath;
         }
 
-        //Update the Keyhouse database
-        public void updatePaths(TemplateDoc oItem) {
+        //Update the Keyhouse database; false when the update failed and was not retried
+        public bool updatePaths(TemplateDoc oItem) {
             try {
                 string update;
                 update = "UPDATE [TD]";
@@ -137,8 +139,11 @@ namespace PrisaZo {
                 dbcmd.Parameters.Add("@FILEPATH3", OleDbType.VarWChar).Value = oItem.TDNewPath;
                 dbcmd.Parameters.Add("@CODE", OleDbType.VarWChar).Value = oItem.TDCode;
                 dbcmd.ExecuteNonQuery();
+                return true;
             } catch (Exception ex) {
-                MessageBox.Show("Unable to execute Database update query\n" + ex, "Warning", MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Warning);
+                if (MessageBox.Show("Unable to execute Database update query\n" + ex, "Warning", MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Warning) == DialogResult.Retry)
+                    return updatePaths(oItem);
+                return false;
             }
         }
 
